@@ -1,0 +1,8 @@
+namespace TheChefDay.Models
+{
+    public class RolesManager
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}
