@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Web;
+using System.Web.Helpers;
 
 namespace TheChefDay.Models
 {
@@ -7,7 +9,8 @@ namespace TheChefDay.Models
         public static bool PasswordSignInAsync(string Email, string Password)
         {
             ApplicationDbContext context = new ApplicationDbContext();
-            return true;
+            var account = context.UsersManager.FirstOrDefault(u => u.Email == Email);
+            return account != null && Crypto.VerifyHashedPassword(account.Password, Password);
         }
     }
 }
