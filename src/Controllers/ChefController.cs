@@ -95,13 +95,13 @@ namespace TheChefDay.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("pricing");
+                    return RedirectToAction("Pricing");
                 }
               
             }
             else
             {
-                return RedirectToAction("pricing");
+                return RedirectToAction("Pricing");
             }
         }
 
@@ -215,7 +215,7 @@ namespace TheChefDay.Controllers
             }
             else
             {
-                return RedirectToAction("login", "account");
+                return RedirectToAction("Login", "Account");
             }
 
         }
@@ -370,7 +370,7 @@ namespace TheChefDay.Controllers
             context.SaveChanges();
             TempData["PromoError"] = null;
             TempData["PromoSuccess"] = "Promo code applied! You have received a free 1-year subscription.";
-            return RedirectToAction("SubscriptionConfirmation", "home");
+            return RedirectToAction("SubscriptionConfirmation", "Home");
 
         }
         [HttpPost]
@@ -436,7 +436,7 @@ namespace TheChefDay.Controllers
             try
             {
                 string userId = GetCookie("userId");
-                if (string.IsNullOrEmpty(userId)) return RedirectToAction("login", "account");
+                if (string.IsNullOrEmpty(userId)) return RedirectToAction("Login", "Account");
 
                 var chef = context.Chefs.FirstOrDefault(c => c.UserID == userId);
                 if (chef == null) return RedirectToAction("Pricing");
@@ -465,7 +465,7 @@ namespace TheChefDay.Controllers
                     context.Notifications.Add(notification);
                     context.SaveChanges();
                     ActivatePlanForChef(chef, id);
-                    return RedirectToAction("SubscriptionConfirmation", "home");
+                    return RedirectToAction("SubscriptionConfirmation", "Home");
                 }
             }
             catch (Exception ex)

@@ -311,7 +311,7 @@ namespace TheChefDay.Controllers
             context.Notifications.Add(model);
             context.SaveChanges();
 
-            return RedirectToAction("userProfile");
+            return RedirectToAction("UserProfile");
         }
 
         public ActionResult completeService(int id)
