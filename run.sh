@@ -14,7 +14,7 @@ sleep 1
 pg=$(ls /etc/postgresql | sort -n | tail -1)
 pg_ctlcluster "$pg" main start 2>/dev/null || true
 until su postgres -c "psql -qc 'select 1'" >/dev/null 2>&1; do sleep 1; done
-[ "$1" = test ] && su postgres -c "dropdb --if-exists thechefday"
+[ "$1" = test ] && su postgres -c "dropdb --if-exists --force thechefday"
 su postgres -c "psql -qc \"create role thechefday login password 'thechefday'\"" 2>/dev/null || true
 su postgres -c "createdb -O thechefday thechefday" 2>/dev/null || true
 
