@@ -8,9 +8,11 @@ namespace TheChefDay.Models
     {
         public static bool PasswordSignInAsync(string Email, string Password)
         {
-            ApplicationDbContext context = new ApplicationDbContext();
-            var account = context.UsersManager.FirstOrDefault(u => u.Email == Email);
-            return account != null && Crypto.VerifyHashedPassword(account.Password, Password);
+            using (ApplicationDbContext context = new ApplicationDbContext())
+            {
+                var account = context.UsersManager.FirstOrDefault(u => u.Email == Email);
+                return account != null && Crypto.VerifyHashedPassword(account.Password, Password);
+            }
         }
     }
 }

@@ -8,22 +8,26 @@ namespace TheChefDay.Models
     {
         public static void AddToRoleAsync(string UserId, string Role)
         {
-            ApplicationDbContext context = new ApplicationDbContext();
-            UserRolesManager UR = new UserRolesManager();
-            UR.UserId = UserId;
-            UR.RoleId = context.RolesManager.Where(r => r.Name == Role).First().Id;
+            using (ApplicationDbContext context = new ApplicationDbContext())
+            {
+                UserRolesManager UR = new UserRolesManager();
+                UR.UserId = UserId;
+                UR.RoleId = context.RolesManager.Where(r => r.Name == Role).First().Id;
 
-            context.UserRolesManager.Add(UR);
-            context.SaveChanges();
+                context.UserRolesManager.Add(UR);
+                context.SaveChanges();
+            }
 
         }
 
         public static string GetRolesAsync(string UserId)
         {
-            ApplicationDbContext context = new ApplicationDbContext();
-            int role_id = context.UserRolesManager.Where(r => r.UserId == UserId).First().RoleId;
+            using (ApplicationDbContext context = new ApplicationDbContext())
+            {
+                int role_id = context.UserRolesManager.Where(r => r.UserId == UserId).First().RoleId;
 
-            return context.RolesManager.Where(r => r.Id == role_id).First().Name;
+                return context.RolesManager.Where(r => r.Id == role_id).First().Name;
+            }
         }
 
     }
