@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace TheChefDay.Tests
 {
     public class ChefTests
@@ -66,6 +68,12 @@ namespace TheChefDay.Tests
             Assert.Contains("value=\"1\" checked", form);
             Assert.Contains("value=\"3\" checked", form);
             Assert.DoesNotContain("value=\"2\" checked", form);
+
+            var image = Db.Scalar<string>("select \"Image\" from \"Chefs\" where \"ChefID\" = @p0", int.Parse(id));
+            chef.Post("/Chef/EditChefDetail", ("chef.ChefID", id), ("chef.FirstName", "Rosa"), ("file", "notes.txt"));
+            Assert.Equal(image, Db.Scalar<string>("select \"Image\" from \"Chefs\" where \"ChefID\" = @p0", int.Parse(id)));
+            Site.Register("Chef").Post("/Chef/EditChefDetail", ("chef.ChefID", id), ("chef.FirstName", "Other"));
+            Assert.Equal("Rosa", Db.Scalar<string>("select \"FirstName\" from \"Chefs\" where \"ChefID\" = @p0", int.Parse(id)));
         }
 
         [Fact]
@@ -84,6 +92,10 @@ namespace TheChefDay.Tests
             Assert.Matches("Images/ChefDocs/[0-9a-f-]+\\.pdf\">Licence", page);
 
             var docId = Db.Scalar<int>("select \"Id\" from \"ChefDocuments\" where \"ChefId\" = @p0", int.Parse(chefId)).ToString();
+            var other = Site.Register("Chef");
+            other.Post("/Chef/AddChefDocument", ("chefId", chefId), ("title", "Other"), ("file", "other.pdf"));
+            other.Post("/Chef/DeleteChefDocument", ("id", docId));
+            Assert.Equal(docId, Db.Scalar<string>("select string_agg(\"Id\"::text, ',') from \"ChefDocuments\" where \"ChefId\" = @p0", int.Parse(chefId)));
             chef.Post("/Chef/EditChefDocument", ("id", docId), ("title", "Hygiene"), ("file", "hygiene.png"));
             page = chef.Page("/Chef/ChefProfile");
             Assert.Contains("Document updated.", page);
@@ -111,8 +123,13 @@ namespace TheChefDay.Tests
             Assert.Contains("Customer: Una User", details);
             Assert.Contains("Payment: $200.00 (UPI, Completed)", details);
 
-            Assert.Equal("/Chef/ChefProfile", Browser.Location(chef.Get("/Chef/AcceptOrder/" + first)));
-            Assert.Equal("/Chef/ChefProfile", Browser.Location(chef.Get("/Chef/DeclineOrder/" + (first + 1))));
+            var other = Site.Register("Chef");
+            Assert.NotEqual(HttpStatusCode.OK, other.Get("/Chef/BookingDetails/" + first).StatusCode);
+            other.Post("/Chef/AcceptOrder/" + first);
+            other.Post("/Chef/DeclineOrder/" + first);
+            Assert.Contains("Booking #" + first + ": Pending", chef.Page("/Chef/BookingDetails/" + first));
+            Assert.Equal("/Chef/ChefProfile", Browser.Location(chef.Post("/Chef/AcceptOrder/" + first)));
+            Assert.Equal("/Chef/ChefProfile", Browser.Location(chef.Post("/Chef/DeclineOrder/" + (first + 1))));
             Assert.Contains("Booking #" + first + ": Booking Confirmed", chef.Page("/Chef/BookingDetails/" + first));
             Assert.Contains("Booking #" + (first + 1) + ": Declined", chef.Page("/Chef/BookingDetails/" + (first + 1)));
             foreach (var title in new[] { "Booking Confirmed%", "Booking Declined%" })

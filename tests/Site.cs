@@ -97,9 +97,10 @@ namespace TheChefDay.Tests
             return user;
         }
 
-        public static HttpResponseMessage Book(Browser user, int chefId, string date) =>
-            user.Post("/User/BookOrder", ("hdEvent", date), ("hdChef", chefId.ToString()), ("hdUser", UserId(user).ToString()),
-                ("hdName", "Una"), ("hdPhone", "555"), ("hdAddress", "1 Main St"), ("hdPinCode", "10001"), ("hdDays", "2"), ("hdPrice", "200.00"));
+        // Two days at the chef's $100; hdPrice holds one day's price, as the form does when its script has not run
+        public static HttpResponseMessage Book(Browser user, int chefId, string date, Browser formOpenedBy = null) =>
+            user.Post("/User/BookOrder", ("hdEvent", date), ("hdChef", chefId.ToString()), ("hdUser", UserId(formOpenedBy ?? user).ToString()),
+                ("hdName", "Una"), ("hdPhone", "555"), ("hdAddress", "1 Main St"), ("hdPinCode", "10001"), ("hdDays", "2"), ("hdPrice", "100.00"));
     }
 
     public static class Db

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json;
 
 namespace TheChefDay.Tests
@@ -19,6 +20,13 @@ namespace TheChefDay.Tests
             var form = user.Page("/User/EdituserDetail/" + id);
             Assert.Contains("value=\"2\" checked", form);
             Assert.Contains("value=\"4\" checked", form);
+
+            var image = Db.Scalar<string>("select \"Image\" from \"User\" where \"Id\" = @p0", int.Parse(id));
+            user.Post("/User/EdituserDetail", ("user.Id", id), ("user.FirstName", "Mia"), ("file", "notes.txt"));
+            Assert.Equal(image, Db.Scalar<string>("select \"Image\" from \"User\" where \"Id\" = @p0", int.Parse(id)));
+            // The same form posted from another account changes nothing
+            Site.Register("User").Post("/User/EdituserDetail", ("user.Id", id), ("user.FirstName", "Other"));
+            Assert.Equal("Mia", Db.Scalar<string>("select \"FirstName\" from \"User\" where \"Id\" = @p0", int.Parse(id)));
         }
 
         [Fact]
@@ -71,9 +79,11 @@ namespace TheChefDay.Tests
 
             Site.Book(user, chefId, "2030-03-03");
             var booking = Db.Scalar<int>("select \"BookingID\" from \"Bookings\" where \"ChefID\" = @p0", chefId);
-            chef.Get("/Chef/AcceptOrder/" + booking);
+            chef.Post("/Chef/AcceptOrder/" + booking);
             Assert.Contains("Mark service completed", user.Page("/User/BookingDetails/" + booking));
-            Assert.Equal("/User/UserProfile", Browser.Location(user.Get("/User/completeService/" + booking)));
+            Site.LocatedUser("40.73", "-73.99").Post("/User/completeService/" + booking);
+            Assert.Contains("Mark service completed", user.Page("/User/BookingDetails/" + booking));
+            Assert.Equal("/User/UserProfile", Browser.Location(user.Post("/User/completeService/" + booking)));
 
             page = user.Page("/User/ChefDetail/" + chefId);
             Assert.Contains("Verified rating: 4 (1 verified reviews)", page);
@@ -85,8 +95,9 @@ namespace TheChefDay.Tests
         {
             var chefId = Site.ChefId(Site.ReadyChef());
             var user = Site.LocatedUser("40.73", "-73.99");
+            var other = Site.LocatedUser("40.73", "-73.99");
 
-            Assert.Equal("/User/UserProfile", Browser.Location(Site.Book(user, chefId, "2030-06-15")));
+            Assert.Equal("/User/UserProfile", Browser.Location(Site.Book(user, chefId, "2030-06-15", formOpenedBy: other)));
             var booking = Db.Scalar<int>("select \"BookingID\" from \"Bookings\" where \"ChefID\" = @p0", chefId);
             Assert.Contains("2030-06-15", user.Page("/User/BookingSummary/" + chefId));
             Assert.Contains("/User/BookingDetails/" + booking, user.Page("/User/BookingList"));
@@ -96,7 +107,11 @@ namespace TheChefDay.Tests
             Assert.Contains("Payment: $200.00 (UPI, Completed)", details);
             Assert.Equal(1, Db.Scalar<int>("select count(*) from \"Notifications\" where \"ChefId\" = @p0 and \"Title\" like 'New Booking%'", chefId));
 
-            Assert.Equal("/User/UserProfile", Browser.Location(user.Get("/User/CancelOrder/" + booking)));
+            Assert.NotEqual(HttpStatusCode.OK, other.Get("/User/BookingDetails/" + booking).StatusCode);
+            other.Post("/User/CancelOrder/" + booking);
+            user.Get("/User/CancelOrder/" + booking);
+            Assert.Contains("Booking #" + booking + ": Pending", user.Page("/User/BookingDetails/" + booking));
+            Assert.Equal("/User/UserProfile", Browser.Location(user.Post("/User/CancelOrder/" + booking)));
             Assert.Contains("Booking #" + booking + ": Cancel", user.Page("/User/BookingDetails/" + booking));
             Assert.Equal(1, Db.Scalar<int>("select count(*) from \"Notifications\" where \"ChefId\" = @p0 and \"Title\" like 'Booking Canceled%'", chefId));
         }

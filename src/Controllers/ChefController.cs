@@ -25,6 +25,7 @@ namespace TheChefDay.Controllers
             string UserId = GetCookie("userId");
 
             var chef = context.Chefs.FirstOrDefault(s => s.UserID == UserId);
+            if (chef == null) return RedirectToAction("Pricing");
             var projmodel = new ProjectViewModel
             {
                 reviews = context.Reviews
@@ -40,6 +41,7 @@ namespace TheChefDay.Controllers
             string UserId = GetCookie("userId");
 
             var chef = context.Chefs.FirstOrDefault(s => s.UserID == UserId);
+            if (chef == null) return RedirectToAction("Pricing");
             var projmodel = new ProjectViewModel
             {
                 bookings = context.Bookings
@@ -108,7 +110,8 @@ namespace TheChefDay.Controllers
 
         public ActionResult EditChefDetail(int id)
         {
-            var chef = context.Chefs.First(p => p.ChefID == id);
+            string UserId = GetCookie("userId");
+            var chef = context.Chefs.First(p => p.ChefID == id && p.UserID == UserId);
 
             var chefspecialities = context.ChefSpeciality.ToList();
 
@@ -129,8 +132,9 @@ namespace TheChefDay.Controllers
         public ActionResult EditChefDetail(ProjectViewModel model, int?[] selectedSpecialities, FormCollection collection, HttpPostedFileBase file)
         {
             int chefId = model.chef.ChefID;
-            var chef = context.Chefs.First(p => p.ChefID == chefId);
-            if (file != null)
+            string UserId = GetCookie("userId");
+            var chef = context.Chefs.First(p => p.ChefID == chefId && p.UserID == UserId);
+            if (file != null && new[] { ".png", ".jpg", ".jpeg", ".gif" }.Contains(Path.GetExtension(file.FileName), StringComparer.OrdinalIgnoreCase))
             {
                 //saving file
                 string fileextension = Path.GetExtension(file.FileName);
@@ -260,7 +264,7 @@ namespace TheChefDay.Controllers
         {
             string UserId = GetCookie("userId");
             var model = new ProjectViewModel();
-            model.booking = context.Bookings.First(p => p.BookingID == id);
+            model.booking = context.Bookings.First(p => p.BookingID == id && context.Chefs.Any(c => c.ChefID == p.ChefID && c.UserID == UserId));
 
             model.chefs = context.Chefs.Where(o => o.ChefID == model.booking.ChefID).ToList();
             model.user = context.User.First(p => p.Id == model.booking.UserID);
@@ -272,9 +276,11 @@ namespace TheChefDay.Controllers
 
             return View(model);
         }
+        [HttpPost]
         public ActionResult DeclineOrder(int id)
         {
-            var booking = context.Bookings.First(p => p.BookingID == id);
+            string UserId = GetCookie("userId");
+            var booking = context.Bookings.First(p => p.BookingID == id && context.Chefs.Any(c => c.ChefID == p.ChefID && c.UserID == UserId));
             booking.Status = "Declined";
             context.SaveChanges();
 
@@ -300,9 +306,11 @@ namespace TheChefDay.Controllers
             return RedirectToAction("ChefProfile");
         }
 
+        [HttpPost]
         public ActionResult AcceptOrder(int id)
         {
-            var booking = context.Bookings.First(p => p.BookingID == id);
+            string UserId = GetCookie("userId");
+            var booking = context.Bookings.First(p => p.BookingID == id && context.Chefs.Any(c => c.ChefID == p.ChefID && c.UserID == UserId));
             booking.Status = "Booking Confirmed";
             context.SaveChanges();
 
@@ -489,7 +497,8 @@ namespace TheChefDay.Controllers
         {
             try
             {
-                var chef = context.Chefs.FirstOrDefault(c => c.ChefID == chefId);
+                string userId = GetCookie("userId");
+                var chef = context.Chefs.FirstOrDefault(c => c.ChefID == chefId && c.UserID == userId);
                 if (chef == null)
                 {
                     TempData["DocError"] = "Chef not found.";
@@ -546,7 +555,8 @@ namespace TheChefDay.Controllers
         {
             try
             {
-                var doc = context.ChefDocuments.FirstOrDefault(d => d.Id == id);
+                string userId = GetCookie("userId");
+                var doc = context.ChefDocuments.FirstOrDefault(d => d.Id == id && context.Chefs.Any(c => c.ChefID == d.ChefId && c.UserID == userId));
                 if (doc == null)
                 {
                     TempData["DocError"] = "Document not found.";
@@ -609,7 +619,8 @@ namespace TheChefDay.Controllers
         {
             try
             {
-                var doc = context.ChefDocuments.FirstOrDefault(d => d.Id == id);
+                string userId = GetCookie("userId");
+                var doc = context.ChefDocuments.FirstOrDefault(d => d.Id == id && context.Chefs.Any(c => c.ChefID == d.ChefId && c.UserID == userId));
                 if (doc == null)
                 {
                     TempData["DocError"] = "Document not found.";

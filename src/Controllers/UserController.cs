@@ -28,7 +28,8 @@ namespace TheChefDay.Controllers
 
         public ActionResult EdituserDetail(int id)
         {
-            var user = context.User.First(p => p.Id == id);
+            var UserId = GetCookie("userId");
+            var user = context.User.First(p => p.Id == id && p.UserID == UserId);
             var userpreferences = context.UserPreferences.ToList();
 
             var preferenceIds = context.UserPreferenceAssigneds.Where(a => a.UserId == id).Select(a => a.PreferenceId).ToList();
@@ -47,10 +48,10 @@ namespace TheChefDay.Controllers
         public ActionResult EdituserDetail(ProjectViewModel model, int?[] SelectedPreferencesIds, FormCollection collection, HttpPostedFileBase file)
         {
             int userId = model.user.Id;
+            var UserId = GetCookie("userId");
+            var user = context.User.First(p => p.Id == userId && p.UserID == UserId);
 
-            var user = context.User.First(p => p.Id == userId);
-
-            if (file != null)
+            if (file != null && new[] { ".png", ".jpg", ".jpeg", ".gif" }.Contains(Path.GetExtension(file.FileName), StringComparer.OrdinalIgnoreCase))
             {
                 // Get the file extension
                 string extension = Path.GetExtension(file.FileName);
@@ -202,7 +203,7 @@ namespace TheChefDay.Controllers
                 model.booking = new Booking();
             }
 
-            // Set booking properties from form data
+            // Set booking properties from form data, the signed-in user and the chef's daily rate
             model.booking.Status = "Pending";
             model.booking.ServiceType = "Booking";
             model.booking.EventDate = Convert.ToDateTime(collection["hdEvent"]);
@@ -214,8 +215,8 @@ namespace TheChefDay.Controllers
             model.booking.PinCode = collection["hdPinCode"];
             model.booking.DaysNo = Convert.ToInt32(collection["hdDays"]);
             model.booking.ChefID = Convert.ToInt32(collection["hdChef"]);
-            model.booking.UserID = Convert.ToInt32(collection["hdUser"]);
-            model.booking.TotalPrice = Convert.ToDecimal(collection["hdPrice"]);
+            model.booking.UserID = context.User.First(u => u.UserID == User).Id;
+            model.booking.TotalPrice = chef.Pricing * model.booking.DaysNo;
 
             // Save booking to database
             context.Bookings.Add(model.booking);
@@ -229,9 +230,9 @@ namespace TheChefDay.Controllers
 
             model.payment.PaymentDate = DateTime.Now;
             model.payment.Status = "Completed";
-            model.payment.Amount = Convert.ToDecimal(collection["hdPrice"]);
+            model.payment.Amount = model.booking.TotalPrice;
             model.payment.ChefId = Convert.ToInt32(collection["hdChef"]);
-            model.payment.UserId = Convert.ToInt32(collection["hdUser"]);
+            model.payment.UserId = model.booking.UserID;
             model.payment.BookingID = model.booking.BookingID;
             model.payment.PaymentMethod = "UPI";
 
@@ -249,7 +250,7 @@ namespace TheChefDay.Controllers
             model.notification.Title = "Booking Successful! ✅";
             model.notification.Msg = $"Your reservation #{model.booking.BookingID} has been confirmed. Check your details in your dashboard.";
             model.notification.DateTime = DateTime.Now;
-            model.notification.UserId = Convert.ToInt32(collection["hdUser"]);
+            model.notification.UserId = model.booking.UserID;
             model.notification.IsSeenUser = false;
 
             context.Notifications.Add(model.notification);
@@ -274,7 +275,7 @@ namespace TheChefDay.Controllers
         {
             var User = GetCookie("userId");
             ProjectViewModel model = new ProjectViewModel();
-            model.booking = context.Bookings.First(p => p.BookingID == id);
+            model.booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == User));
             if (context.Payments.Any(p => p.BookingID == id))
             {
                 model.payment = context.Payments.First(d => d.BookingID == id);
@@ -284,9 +285,11 @@ namespace TheChefDay.Controllers
             return View(model);
         }
 
+        [HttpPost]
         public ActionResult CancelOrder(int id)
         {
-            var booking = context.Bookings.First(p => p.BookingID == id);
+            var User = GetCookie("userId");
+            var booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == User));
             booking.Status = "Cancel";
 
             context.SaveChanges();
@@ -314,9 +317,11 @@ namespace TheChefDay.Controllers
             return RedirectToAction("UserProfile");
         }
 
+        [HttpPost]
         public ActionResult completeService(int id)
         {
-            var booking = context.Bookings.First(p => p.BookingID == id);
+            var User = GetCookie("userId");
+            var booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == User));
             booking.Status = "Service Completed";
             context.SaveChanges();
 
