@@ -288,7 +288,7 @@ namespace TheChefDay.Controllers
             var notification = new Notifications();
             notification.Title = "Booking Declined! ⛔";
             notification.Msg = $"Booking #{booking.BookingID} was declined by the chef. Try another chef or contact support.";
-            notification.DateTime = System.DateTime.Now;
+            notification.DateTime = DateTime.Now;
             notification.UserId = booking.UserID;
             notification.IsSeenUser = false;
             context.Notifications.Add(notification);
@@ -318,7 +318,7 @@ namespace TheChefDay.Controllers
             var notification = new Notifications();
             notification.Title = "Booking Confirmed! ✅";
             notification.Msg = $"Your booking #{booking.BookingID} has been confirmed by the chef. Get ready for your service!";
-            notification.DateTime = System.DateTime.Now;
+            notification.DateTime = DateTime.Now;
             notification.UserId = booking.UserID;
             notification.IsSeenUser = false;
             context.Notifications.Add(notification);
@@ -395,7 +395,7 @@ namespace TheChefDay.Controllers
                 var plan = context.SubscriptionPlan.FirstOrDefault(p => p.Id == id);
                 if (plan == null) return Json(new { error = "plan_not_found" });
 
-                StripeConfiguration.ApiKey = System.Configuration.ConfigurationManager.AppSettings["StripeSecretKey"];
+                StripeConfiguration.ApiKey = ConfigurationManager.AppSettings["StripeSecretKey"];
 
                 var baseUrl = Request.Url.GetLeftPart(UriPartial.Authority);
                 var successUrl = baseUrl + Url.Action("CheckoutSuccess", "Chef", new { id = id }) + "?session_id={CHECKOUT_SESSION_ID}";
@@ -449,7 +449,7 @@ namespace TheChefDay.Controllers
                 var chef = context.Chefs.FirstOrDefault(c => c.UserID == userId);
                 if (chef == null) return RedirectToAction("Pricing");
 
-                StripeConfiguration.ApiKey = System.Configuration.ConfigurationManager.AppSettings["StripeSecretKey"];
+                StripeConfiguration.ApiKey = ConfigurationManager.AppSettings["StripeSecretKey"];
 
                 var sessionService = new SessionService();
                 var session = sessionService.Get(session_id);

@@ -19,10 +19,10 @@ namespace TheChefDay.Controllers
         {
             var UserId = GetCookie("userId");
             ProjectViewModel model = new ProjectViewModel();
-            model.user = context.User.First(s => s.UserID == UserId.ToString());
+            model.user = context.User.First(s => s.UserID == UserId);
             model.bookings = context.Bookings.Where(p => p.UserID == model.user.Id).OrderByDescending(y => y.BookingDate).ToList();
             model.payments = context.Payments.Where(p => p.UserId == model.user.Id).OrderByDescending(y => y.PaymentDate).ToList();
-            ViewBag.UserId = model.user.UserID as string;
+            ViewBag.UserId = model.user.UserID;
             return View(model);
         }
 
@@ -606,7 +606,7 @@ namespace TheChefDay.Controllers
             }
 
             model.bookings = context.Bookings.Where(i => i.ChefID == id).OrderByDescending(y => y.CreatedAt).ToList();
-            ViewBag.UserId = model.chef.UserID as string;
+            ViewBag.UserId = model.chef.UserID;
 
             // Check if the current user has already reviewed this chef
             if (userIntId != null)
@@ -733,9 +733,9 @@ namespace TheChefDay.Controllers
         {
             var UserId = GetCookie("userId");
             ProjectViewModel model = new ProjectViewModel();
-            model.user = context.User.First(s => s.UserID == UserId.ToString());
+            model.user = context.User.First(s => s.UserID == UserId);
             model.bookings = context.Bookings.Where(p => p.UserID == model.user.Id).OrderByDescending(y => y.BookingDate).ToList();
-            ViewBag.UserId = model.user.UserID as string;
+            ViewBag.UserId = model.user.UserID;
             return View(model);
         }
     }
