@@ -141,10 +141,10 @@ namespace TheChefDay.Controllers
         // GET: BookingSummary
         public ActionResult BookingSummary(int id)
         {
-            string User = GetCookie("userId");
+            string UserId = GetCookie("userId");
             var model = new ProjectViewModel();
             model.chef = context.Chefs.First(o => o.ChefID == id);
-            model.user = context.User.First(p => p.UserID == User);
+            model.user = context.User.First(p => p.UserID == UserId);
             var bookedDates = GetBookedDatesForChef(id);
             ViewBag.BookedDates = bookedDates;
             return View(model);
@@ -153,7 +153,7 @@ namespace TheChefDay.Controllers
         [HttpPost]
         public ActionResult BookOrder(ProjectViewModel model, FormCollection collection)
         {
-            var User = GetCookie("userId");
+            var UserId = GetCookie("userId");
 
             // Validate required form values
             if (string.IsNullOrEmpty(collection["hdEvent"]) || string.IsNullOrEmpty(collection["hdChef"]))
@@ -215,7 +215,7 @@ namespace TheChefDay.Controllers
             model.booking.PinCode = collection["hdPinCode"];
             model.booking.DaysNo = Convert.ToInt32(collection["hdDays"]);
             model.booking.ChefID = Convert.ToInt32(collection["hdChef"]);
-            model.booking.UserID = context.User.First(u => u.UserID == User).Id;
+            model.booking.UserID = context.User.First(u => u.UserID == UserId).Id;
             model.booking.TotalPrice = chef.Pricing * model.booking.DaysNo;
 
             // Save booking to database
@@ -273,9 +273,9 @@ namespace TheChefDay.Controllers
         // GET: BookingDetails
         public ActionResult BookingDetails(int id)
         {
-            var User = GetCookie("userId");
+            var UserId = GetCookie("userId");
             ProjectViewModel model = new ProjectViewModel();
-            model.booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == User));
+            model.booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == UserId));
             if (context.Payments.Any(p => p.BookingID == id))
             {
                 model.payment = context.Payments.First(d => d.BookingID == id);
@@ -288,8 +288,8 @@ namespace TheChefDay.Controllers
         [HttpPost]
         public ActionResult CancelOrder(int id)
         {
-            var User = GetCookie("userId");
-            var booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == User));
+            var UserId = GetCookie("userId");
+            var booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == UserId));
             booking.Status = "Cancel";
 
             context.SaveChanges();
@@ -320,8 +320,8 @@ namespace TheChefDay.Controllers
         [HttpPost]
         public ActionResult completeService(int id)
         {
-            var User = GetCookie("userId");
-            var booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == User));
+            var UserId = GetCookie("userId");
+            var booking = context.Bookings.First(p => p.BookingID == id && context.User.Any(u => u.Id == p.UserID && u.UserID == UserId));
             booking.Status = "Service Completed";
             context.SaveChanges();
 
