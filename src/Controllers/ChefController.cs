@@ -227,36 +227,36 @@ namespace TheChefDay.Controllers
         {
             
             var subplan = context.SubscriptionPlan.First(d => d.Id == planId);
-            var model = new Subscriptions();
-            model.PlanId = planId;
-            model.ChefId = chef.ChefID;
-            model.SDate = DateTime.Now;
+            var subscription = new Subscriptions();
+            subscription.PlanId = planId;
+            subscription.ChefId = chef.ChefID;
+            subscription.SDate = DateTime.Now;
             
            if (subplan.Duration == "1 Month")
             {
-                model.EDate= model.SDate.AddMonths(1);
+                subscription.EDate= subscription.SDate.AddMonths(1);
             }
             else if (subplan.Duration == "2 Months")
             {
-                model.EDate = model.SDate.AddMonths(2);
+                subscription.EDate = subscription.SDate.AddMonths(2);
             }
             else if (subplan.Duration == "3 Months")
             {
-                model.EDate = model.SDate.AddMonths(3);
+                subscription.EDate = subscription.SDate.AddMonths(3);
             }
             else if (subplan.Duration == "6 Months")
             {
-                model.EDate = model.SDate.AddMonths(6);
+                subscription.EDate = subscription.SDate.AddMonths(6);
             }
             else if (subplan.Duration == "1 Year")
             {
-                model.EDate = model.SDate.AddYears(1);
+                subscription.EDate = subscription.SDate.AddYears(1);
             }
             else if (subplan.Duration == "2 Years")
             {
-                model.EDate = model.SDate.AddYears(2);
+                subscription.EDate = subscription.SDate.AddYears(2);
             }
-            context.Subscriptions.Add(model);
+            context.Subscriptions.Add(subscription);
             context.SaveChanges();
         }
 

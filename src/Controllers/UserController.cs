@@ -294,24 +294,24 @@ namespace TheChefDay.Controllers
 
             context.SaveChanges();
 
-            Notifications model = new Notifications();
+            Notifications notification = new Notifications();
 
-            model.Title = "Booking Canceled! ❌";
-            model.Msg = $"Your reservation #{id} has been canceled. If you have any questions, please contact support.";
-            model.DateTime = DateTime.Now;
-            model.UserId = booking.UserID;
-            model.IsSeenUser = false;
+            notification.Title = "Booking Canceled! ❌";
+            notification.Msg = $"Your reservation #{id} has been canceled. If you have any questions, please contact support.";
+            notification.DateTime = DateTime.Now;
+            notification.UserId = booking.UserID;
+            notification.IsSeenUser = false;
 
-            context.Notifications.Add(model);
+            context.Notifications.Add(notification);
             context.SaveChanges();
 
-            model.Title = "Booking Canceled! ❌";
-            model.Msg = $"The booking #{id} has been canceled. Check your dashboard for details.";
-            model.DateTime = DateTime.Now;
-            model.UserId = null;
-            model.ChefId = booking.ChefID;
-            model.IsSeenUser = false;
-            context.Notifications.Add(model);
+            notification.Title = "Booking Canceled! ❌";
+            notification.Msg = $"The booking #{id} has been canceled. Check your dashboard for details.";
+            notification.DateTime = DateTime.Now;
+            notification.UserId = null;
+            notification.ChefId = booking.ChefID;
+            notification.IsSeenUser = false;
+            context.Notifications.Add(notification);
             context.SaveChanges();
 
             return RedirectToAction("UserProfile");
@@ -325,23 +325,23 @@ namespace TheChefDay.Controllers
             booking.Status = "Service Completed";
             context.SaveChanges();
 
-            Notifications model = new Notifications();
+            Notifications notification = new Notifications();
 
-            model.Title = "Service Completed! ✅";
-            model.Msg = $"Your service has been successfully completed. Thank you for choosing us!";
-            model.DateTime = DateTime.Now;
-            model.UserId = booking.UserID;
-            model.IsSeenUser = false;
+            notification.Title = "Service Completed! ✅";
+            notification.Msg = $"Your service has been successfully completed. Thank you for choosing us!";
+            notification.DateTime = DateTime.Now;
+            notification.UserId = booking.UserID;
+            notification.IsSeenUser = false;
 
-            context.Notifications.Add(model);
+            context.Notifications.Add(notification);
             context.SaveChanges();
 
-            model.Title = "Service Completed! ✅";
-            model.Msg = $"You have successfully completed the service. Great job!";
-            model.UserId = null;
-            model.ChefId = booking.ChefID;
-            model.IsSeenUser = false;
-            context.Notifications.Add(model);
+            notification.Title = "Service Completed! ✅";
+            notification.Msg = $"You have successfully completed the service. Great job!";
+            notification.UserId = null;
+            notification.ChefId = booking.ChefID;
+            notification.IsSeenUser = false;
+            context.Notifications.Add(notification);
             context.SaveChanges();
 
             return RedirectToAction("UserProfile");
