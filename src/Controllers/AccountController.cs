@@ -41,7 +41,7 @@ namespace TheChefDay.Controllers
                 context.User.Add(new User { UserID = account.Id, FirstName = FirstName, LastName = LastName, Email = Email });
             }
             context.SaveChanges();
-            UserManager.AddToRoleAsync(account.Id, Role);
+            UserManager.AddToRole(account.Id, Role);
             return RedirectToAction("Login");
         }
 
@@ -53,14 +53,14 @@ namespace TheChefDay.Controllers
         [HttpPost]
         public ActionResult Login(string Email, string Password)
         {
-            if (string.IsNullOrEmpty(Email) || string.IsNullOrEmpty(Password) || !SignInManager.PasswordSignInAsync(Email, Password))
+            if (string.IsNullOrEmpty(Email) || string.IsNullOrEmpty(Password) || !SignInManager.PasswordSignIn(Email, Password))
             {
                 ViewBag.Error = "Invalid email or password.";
                 return View();
             }
 
             string userId = context.UsersManager.First(u => u.Email == Email).Id;
-            string role = UserManager.GetRolesAsync(userId);
+            string role = UserManager.GetRole(userId);
             Response.Cookies.Add(new HttpCookie("userId", userId));
             Response.Cookies.Add(new HttpCookie("role", role));
             if (role == "Chef")

@@ -6,7 +6,7 @@ namespace TheChefDay.Models
 {
     public static class SignInManager
     {
-        public static bool PasswordSignInAsync(string Email, string Password)
+        public static bool PasswordSignIn(string Email, string Password)
         {
             using (ApplicationDbContext context = new ApplicationDbContext())
             {

@@ -6,7 +6,7 @@ namespace TheChefDay.Models
 {
     public static class UserManager
     {
-        public static void AddToRoleAsync(string UserId, string Role)
+        public static void AddToRole(string UserId, string Role)
         {
             using (ApplicationDbContext context = new ApplicationDbContext())
             {
@@ -20,7 +20,7 @@ namespace TheChefDay.Models
 
         }
 
-        public static string GetRolesAsync(string UserId)
+        public static string GetRole(string UserId)
         {
             using (ApplicationDbContext context = new ApplicationDbContext())
             {
